@@ -62,7 +62,7 @@ namespace Kendo.Mvc.Extensions
         /// Reads "Field-asc~Field2-desc".
         /// </summary>
         private static IEnumerable<(PropertyInfo Property, string Direction)> Descriptors(Type type, string value) =>
-            (value ?? "").Split('~', StringSplitOptions.RemoveEmptyEntries).Select(d => d.Split('-')).Select(d => (type.GetProperty(d[0]), d[1]));
+            (value ?? "").Split('~', StringSplitOptions.RemoveEmptyEntries).Select(d => d.Split('-')).Select(d => (type.GetProperty(d[0]), d[1])).ToList();
 
         /// <summary>
         /// Turns "Field~op~value~and~(...)" into a predicate whose values, of their properties' types, go
