@@ -93,9 +93,7 @@ namespace API.Controllers
 
             // Paging, sorting, filtering and grouping from the grid request are applied here on
             // the server.
-            var result = data.ToDataSourceResult(request);
-
-            return Json(result);
+            return Json(data.ToDataSourceResult(request));
         }
 
         /// <summary>
@@ -104,14 +102,13 @@ namespace API.Controllers
         /// </summary>
         public static List<ExportColumnSettings> GetColumnsSettings()
         {
-            var settings = new List<ExportColumnSettings>
+            return new List<ExportColumnSettings>
             {
                 new ExportColumnSettings { Field = "OrderID", Title = "Order ID" },
                 new ExportColumnSettings { Field = "OrderNo", Title = "Order No" },
                 new ExportColumnSettings { Field = "Date", Title = "Date" },
                 new ExportColumnSettings { Field = "Total", Title = "Total" }
             };
-            return settings;
         }
 
         [HttpPost]
