@@ -1,5 +1,3 @@
-using Kendo.Core.Export;
-
 namespace API.Models
 {
     /// <summary>
